@@ -123,18 +123,18 @@ namespace Quavelia.Gambling.Shop
             _musicManager.MuteAudio(true);
             // Each action is keyed by its hold time, and CloseShop unsubscribes by the same keys,
             // so these times must stay distinct.
-            _ = InputHandler.SubscribeInput(NEXT_PONY_TIME, "Next Item", SetNext);
-            _ = InputHandler.SubscribeInput(BUY_POWERUP_TIME, "Buy Item", BuyPowerup);
+            InputHandler.SubscribeInput(NEXT_PONY_TIME, "Next Item", SetNext);
+            InputHandler.SubscribeInput(BUY_POWERUP_TIME, "Buy Item", BuyPowerup);
 
             // A chaos shop offers no way out: the quit slot is taken by a no-op, so only a
             // purchase closes it.
             if (_chaosShop == false)
             {
-                _ = InputHandler.SubscribeInput(QUIT_SHOP_TIME, "Quit Shop", CloseShop);
+                InputHandler.SubscribeInput(QUIT_SHOP_TIME, "Quit Shop", CloseShop);
             }
             else
             {
-                _ = InputHandler.SubscribeInput(QUIT_SHOP_TIME, "Cancel Buy", () =>
+                InputHandler.SubscribeInput(QUIT_SHOP_TIME, "Cancel Buy", () =>
                 {
                     return;
                 });
@@ -162,9 +162,9 @@ namespace Quavelia.Gambling.Shop
             // Dims the sprite only after a purchase; a plain quit leaves it lit.
             _lyra.Modulate = ShopAvailable ? new Color(1, 1, 1, 1) : new Color(0, 0, 0, 0.1f);
 
-            _ = InputHandler.UnsubscribeInput(NEXT_PONY_TIME);
-            _ = InputHandler.UnsubscribeInput(BUY_POWERUP_TIME);
-            _ = InputHandler.UnsubscribeInput(QUIT_SHOP_TIME);
+            InputHandler.UnsubscribeInput(NEXT_PONY_TIME);
+            InputHandler.UnsubscribeInput(BUY_POWERUP_TIME);
+            InputHandler.UnsubscribeInput(QUIT_SHOP_TIME);
             _musicManager.MuteAudio(false);
 
             Tween tween = CreateTween();
