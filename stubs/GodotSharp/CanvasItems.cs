@@ -1,0 +1,172 @@
+// Stand-in for the Godot engine: 2D and UI nodes. Nothing is drawn; their properties are kept,
+// and the ones that tweens and Set reach by name answer under their engine names.
+namespace Godot;
+
+public enum HorizontalAlignment { Left = 0, Center = 1, Right = 2, Fill = 3 }
+
+public partial class CanvasItem : Node
+{
+    public bool Visible { get; set; } = true;
+    public Color Modulate { get; set; } = Colors.White;
+
+    /// <summary>Visible, and so is every canvas item and canvas layer above it.</summary>
+    public bool IsVisibleInTree()
+    {
+        for (Node node = this; node != null; node = node.GetParent())
+        {
+            if (node is CanvasItem { Visible: false } or CanvasLayer { Visible: false })
+                return false;
+        }
+        return IsInsideTree();
+    }
+
+    internal override void SetEngineProperty(string name, Variant value)
+    {
+        if (name == "modulate")
+            Modulate = (Color)value;
+        else if (!SetTransform(name, value))
+            base.SetEngineProperty(name, value);
+    }
+
+    internal override Variant GetEngineProperty(string name) => name == "modulate" ? Modulate : GetTransform(name) ?? base.GetEngineProperty(name);
+
+    internal virtual bool SetTransform(string name, Variant value) => false;
+    internal virtual Variant? GetTransform(string name) => null;
+}
+
+/// <summary>Position, scale and rotation, shared by Node2D and Control.</summary>
+internal static class Transform
+{
+    public static bool Set(string name, Variant value, Action<Vector2> position, Action<Vector2> scale, Action<float> rotation)
+    {
+        switch (name)
+        {
+            case "position": position((Vector2)value); return true;
+            case "scale": scale((Vector2)value); return true;
+            case "rotation": rotation((float)value); return true;
+            default: return false;
+        }
+    }
+
+    public static Variant? Get(string name, Vector2 position, Vector2 scale, float rotation) => name switch
+    {
+        "position" => position,
+        "scale" => scale,
+        "rotation" => rotation,
+        _ => null,
+    };
+}
+
+public partial class Node2D : CanvasItem
+{
+    public Vector2 Position { get; set; }
+    public Vector2 Scale { get; set; } = Vector2.One;
+    public float Rotation { get; set; }
+
+    internal override bool SetTransform(string name, Variant value)
+        => Transform.Set(name, value, v => Position = v, v => Scale = v, v => Rotation = v);
+    internal override Variant? GetTransform(string name) => Transform.Get(name, Position, Scale, Rotation);
+}
+
+public partial class Control : CanvasItem
+{
+    public Vector2 Position { get; set; }
+    public Vector2 Scale { get; set; } = Vector2.One;
+    public float Rotation { get; set; }
+
+    internal override bool SetTransform(string name, Variant value)
+        => Transform.Set(name, value, v => Position = v, v => Scale = v, v => Rotation = v);
+    internal override Variant? GetTransform(string name) => Transform.Get(name, Position, Scale, Rotation);
+}
+
+public partial class CanvasLayer : Node
+{
+    public bool Visible { get; set; } = true;
+}
+
+public partial class Label : Control
+{
+    public string Text { get; set; } = "";
+    public HorizontalAlignment HorizontalAlignment { get; set; }
+}
+
+public partial class BaseButton : Control
+{
+    public new class SignalName : Control.SignalName
+    {
+        public static readonly StringName ButtonUp = "button_up";
+    }
+
+    public event Action ButtonUp
+    {
+        add => Connect(SignalName.ButtonUp, Callable.From(value));
+        remove => Disconnect(SignalName.ButtonUp, Callable.From(value));
+    }
+}
+
+public partial class Button : BaseButton
+{
+    public string Text { get; set; } = "";
+}
+
+public partial class Range : Control
+{
+    public double MinValue { get; set; }
+    public double MaxValue { get; set; } = 100;
+    public double Value { get; set; }
+}
+
+public partial class ProgressBar : Range { }
+
+public partial class TextureRect : Control
+{
+    public Texture2D Texture { get; set; }
+}
+
+public partial class Panel : Control { }
+public partial class Container : Control { }
+public partial class BoxContainer : Container { }
+public partial class HBoxContainer : BoxContainer { }
+public partial class VBoxContainer : BoxContainer { }
+public partial class MarginContainer : Container { }
+
+public partial class ScrollContainer : Container
+{
+    public int ScrollVertical { get; set; }
+
+    internal override void SetEngineProperty(string name, Variant value)
+    {
+        if (name == "scroll_vertical")
+            ScrollVertical = (int)value;
+        else
+            base.SetEngineProperty(name, value);
+    }
+
+    internal override Variant GetEngineProperty(string name) => name == "scroll_vertical" ? ScrollVertical : base.GetEngineProperty(name);
+}
+
+public partial class Sprite2D : Node2D
+{
+    public Texture2D Texture { get; set; }
+}
+
+public partial class AnimatedSprite2D : Node2D { }
+
+public partial class Camera2D : Node2D
+{
+    public bool Enabled { get; set; } = true;
+    public Vector2 Zoom { get; set; } = Vector2.One;
+    public Vector2 Offset { get; set; }
+}
+
+public partial class Light2D : Node2D
+{
+    public Color Color { get; set; } = Colors.White;
+}
+
+public partial class PointLight2D : Light2D { }
+
+public partial class GpuParticles2D : Node2D
+{
+    public bool Emitting { get; set; } = true;
+}
