@@ -179,32 +179,26 @@ public class RefCounted : GodotObject { }
 /// <summary>A method of an object, or a C# delegate, that signals and tweens can call.</summary>
 public readonly struct Callable : IEquatable<Callable>
 {
-    private readonly int _unbound;
     public GodotObject Target { get; }
     public StringName Method { get; }
     public Delegate Delegate { get; }
 
-    public Callable(GodotObject target, StringName method) : this(target, method, null, 0) { }
+    public Callable(GodotObject target, StringName method) : this(target, method, null) { }
 
-    private Callable(GodotObject target, StringName method, Delegate @delegate, int unbound)
+    private Callable(GodotObject target, StringName method, Delegate @delegate)
     {
         Target = target;
         Method = method;
         Delegate = @delegate;
-        _unbound = unbound;
     }
 
-    public static Callable From(Action action) => new Callable(null, null, action, 0);
-    public static Callable From<T0>(Action<T0> action) => new Callable(null, null, action, 0);
+    public static Callable From(Action action) => new Callable(null, null, action);
+    public static Callable From<T0>(Action<T0> action) => new Callable(null, null, action);
     // Takes every argument of the call as one array.
-    internal static Callable FromArguments(Action<Variant[]> action) => new Callable(null, "*", action, 0);
-
-    /// <summary>A callable that drops the last argcount arguments it is called with.</summary>
-    public Callable Unbind(int argcount) => new Callable(Target, Method, Delegate, _unbound + argcount);
+    internal static Callable FromArguments(Action<Variant[]> action) => new Callable(null, "*", action);
 
     public Variant Call(params Variant[] args)
     {
-        args = args.Take(Math.Max(0, args.Length - _unbound)).ToArray();
         if (Delegate == null)
             return Target.Call(Method, args);
         if (Method == "*")
@@ -226,7 +220,7 @@ public readonly struct Callable : IEquatable<Callable>
     }
 
     public bool Equals(Callable other)
-        => Equals(Target, other.Target) && Method == other.Method && Equals(Delegate, other.Delegate) && _unbound == other._unbound;
+        => Equals(Target, other.Target) && Method == other.Method && Equals(Delegate, other.Delegate);
     public override bool Equals(object obj) => obj is Callable other && Equals(other);
     public override int GetHashCode() => HashCode.Combine(Target, Method?.ToString(), Delegate);
 }

@@ -2,7 +2,7 @@ using Godot;
 
 namespace Quavelia.Gambling.Shop;
 
-public partial class TradeOfferAnim : Node
+public partial class TradeOfferAnim : Control
 {
     [Export]
     public float _scaleStrength = 0.4f;

@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using System.Runtime.Loader;
+using Godot;
+using Play;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts games as play/ does, each in a fresh load context, since the game keeps process-wide
+/// state that assumes one game a process.
+/// </summary>
+public static class Game
+{
+    private sealed class Context() : AssemblyLoadContext(isCollectible: true)
+    {
+        protected override Assembly Load(AssemblyName name) => name.Name is "Tests" or "Play" or "GodotSharp"
+            ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
+    }
+
+    /// <summary>
+    /// Runs the calling test again in a fresh context, unless it already runs in one: true if it did.
+    /// </summary>
+    public static bool Isolate(object test, [CallerMemberName] string method = null)
+    {
+        if (AssemblyLoadContext.GetLoadContext(typeof(Game).Assembly) != AssemblyLoadContext.Default)
+            return false;
+        var context = new Context();
+        try
+        {
+            var type = context.LoadFromAssemblyPath(typeof(Game).Assembly.Location).GetType(test.GetType().FullName);
+            type.GetMethod(method).Invoke(Activator.CreateInstance(type), null);
+        }
+        catch (TargetInvocationException e)
+        {
+            ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+        }
+        finally
+        {
+            context.Unload();
+        }
+        return true;
+    }
+
+    public static SceneTree Tree { get; private set; }
+
+    public static SceneTree Start(string userFolder = null)
+        => Tree = Program.Start(userFolder ?? Path.Combine(Path.GetTempPath(), "slot-tests", Guid.NewGuid().ToString()));
+
+    /// <summary>
+    /// Runs host commands: a number holds the main button that many seconds, "wait N" lets time pass.
+    /// </summary>
+    public static void Do(params string[] commands)
+    {
+        foreach (var command in commands)
+            Program.Run(Tree, command, () => Tree.RunFrame(Program.FrameTime));
+    }
+
+    public static T Node<T>(string path) where T : class => Tree.Root.GetNode<T>("Main/" + path);
+
+    public static string Text(string path) => Node<Label>(path).Text;
+}
