@@ -31,8 +31,13 @@ public class DataTests
         var data = DataManager.Instance;
         data.SetChanceBySymbol("mango", 42);
         Assert.True(Godot.FileAccess.FileExists("user://slot_data.tres"));
+        float Chance(string symbol) => (float)data.GetSlotItems().Values.First(item => (string)item["symbol"] == symbol)["chance"];
+        data.BoostMostValuableSlotChance(2);
+        Assert.Equal(3f, Chance("mare"));
         data.ResetSlotItems();
+        Assert.Equal((4f, 1f), (Chance("mango"), Chance("mare")));
+        Assert.Equal(0f, data.GetValueBySymbol("unicorn"));
         data.InitGameData();
-        Assert.Equal(42f, (float)data.GetSlotItems().Values.First(item => (string)item["symbol"] == "mango")["chance"]);
+        Assert.Equal(42f, Chance("mango"));
     }
 }

@@ -48,8 +48,19 @@ public static class Game
 
     public static SceneTree Tree { get; private set; }
 
-    public static SceneTree Start(string userFolder = null)
-        => Tree = Program.Start(userFolder ?? Path.Combine(Path.GetTempPath(), "slot-tests", Guid.NewGuid().ToString()));
+    /// <summary>
+    /// Starts a game with user:// in a new temporary folder, holding a saved spinner_data.tres with
+    /// the given lines if any.
+    /// </summary>
+    public static SceneTree Start(string spinnerData = null)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "slot-tests", Guid.NewGuid().ToString());
+        Directory.CreateDirectory(folder);
+        if (spinnerData != null)
+            File.WriteAllText(Path.Combine(folder, "spinner_data.tres"), "[gd_resource type=\"Resource\" format=3]\n"
+                + "[ext_resource type=\"Script\" path=\"res://src/SpinnerData.cs\" id=\"1\"]\n[resource]\nscript = ExtResource(\"1\")\n" + spinnerData);
+        return Tree = Program.Start(folder);
+    }
 
     /// <summary>
     /// Runs host commands: a number holds the main button that many seconds, "wait N" lets time pass.
@@ -58,6 +69,25 @@ public static class Game
     {
         foreach (var command in commands)
             Program.Run(Tree, command, () => Tree.RunFrame(Program.FrameTime));
+    }
+
+    /// <summary>
+    /// What the game prints to standard output while the commands run.
+    /// </summary>
+    public static string Output(params string[] commands)
+    {
+        var output = new StringWriter();
+        var standard = Console.Out;
+        Console.SetOut(output);
+        try
+        {
+            Do(commands);
+        }
+        finally
+        {
+            Console.SetOut(standard);
+        }
+        return output.ToString();
     }
 
     public static T Node<T>(string path) where T : class => Tree.Root.GetNode<T>("Main/" + path);
