@@ -15,10 +15,9 @@ public partial class AudioStreamWav : AudioStream
     public byte[] Data { get; set; } = [];
     public FormatEnum Format { get; set; }
     public int MixRate { get; set; } = 44100;
-    public bool Stereo { get; set; }
 
     internal override double Length
-        => Data.Length / (double)((Format == FormatEnum.Format16Bits ? 2 : 1) * (Stereo ? 2 : 1)) / MixRate;
+        => Data.Length / (double)((Format == FormatEnum.Format16Bits ? 2 : 1) ) / MixRate;
 }
 
 public partial class AudioStreamPolyphonic : AudioStream

@@ -145,10 +145,7 @@ public partial class ScrollContainer : Container
     internal override Variant GetEngineProperty(string name) => name == "scroll_vertical" ? ScrollVertical : base.GetEngineProperty(name);
 }
 
-public partial class Sprite2D : Node2D
-{
-    public Texture2D Texture { get; set; }
-}
+public partial class Sprite2D : Node2D { }
 
 public partial class AnimatedSprite2D : Node2D { }
 

@@ -60,20 +60,16 @@ namespace Godot.Bridge
 {
     public struct PropertyInfo
     {
-        public Variant.Type Type { get; }
         public StringName Name { get; }
         public PropertyUsageFlags Usage { get; }
-        public bool Exported { get; }
 
         public PropertyInfo(Variant.Type type, StringName name, PropertyHint hint, string hintString, PropertyUsageFlags usage, bool exported)
             : this(type, name, hint, hintString, usage, null, exported) { }
 
         public PropertyInfo(Variant.Type type, StringName name, PropertyHint hint, string hintString, PropertyUsageFlags usage, StringName className, bool exported)
         {
-            Type = type;
             Name = name;
             Usage = usage;
-            Exported = exported;
         }
     }
 

@@ -16,8 +16,6 @@ public struct Vector2 : IEquatable<Vector2>
     public static Vector2 operator +(Vector2 left, Vector2 right) => new(left.X + right.X, left.Y + right.Y);
     public static Vector2 operator -(Vector2 left, Vector2 right) => new(left.X - right.X, left.Y - right.Y);
     public static Vector2 operator *(Vector2 vec, float scale) => new(vec.X * scale, vec.Y * scale);
-    public static bool operator ==(Vector2 left, Vector2 right) => left.Equals(right);
-    public static bool operator !=(Vector2 left, Vector2 right) => !left.Equals(right);
 
     public bool Equals(Vector2 other) => X == other.X && Y == other.Y;
     public override bool Equals(object obj) => obj is Vector2 other && Equals(other);
@@ -84,8 +82,6 @@ public struct Color : IEquatable<Color>
         };
     }
 
-    public static bool operator ==(Color left, Color right) => left.Equals(right);
-    public static bool operator !=(Color left, Color right) => !left.Equals(right);
     public bool Equals(Color other) => R == other.R && G == other.G && B == other.B && A == other.A;
     public override bool Equals(object obj) => obj is Color other && Equals(other);
     public override int GetHashCode() => HashCode.Combine(R, G, B, A);
@@ -123,7 +119,6 @@ public static class GD
     public static void Print(string what) => Console.WriteLine(what);
     public static void Print(params object[] what) => Console.WriteLine(string.Concat(what));
     public static void PrintErr(string what) => Console.Error.WriteLine(what);
-    public static void PrintErr(params object[] what) => Console.Error.WriteLine(string.Concat(what));
     public static float Randf() => _random.NextSingle();
     public static int RandRange(int from, int to) => _random.Next(from, to + 1);
     public static double RandRange(double from, double to) => from + _random.NextDouble() * (to - from);

@@ -99,11 +99,8 @@ public partial class Node : GodotObject
     internal bool IsInsideTree() => _tree != null;
 
     public Collections.Array<Node> GetChildren(bool includeInternal = false) => new(_children);
-    public Node GetChild(int idx, bool includeInternal = false) => _children[idx < 0 ? _children.Count + idx : idx];
-    public T GetChild<T>(int idx, bool includeInternal = false) where T : class => GetChild(idx, includeInternal) as T;
     public int GetIndex(bool includeInternal = false) => _parent?._children.IndexOf(this) ?? -1;
     public Node GetParent() => _parent;
-    public T GetParent<T>() where T : class => _parent as T;
 
     public void MoveChild(Node childNode, int toIndex)
     {

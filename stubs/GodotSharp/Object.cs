@@ -63,7 +63,6 @@ public sealed class NodePath
     public static implicit operator NodePath(string from) => new NodePath(from);
     public static implicit operator string(NodePath from) => from?._path;
     private string[] Names => _path.Split(':')[0].Split('/', StringSplitOptions.RemoveEmptyEntries);
-    public int GetNameCount() => Names.Length;
     public string GetName(int idx) => Names[idx];
     public override string ToString() => _path;
 }

@@ -51,12 +51,6 @@ public partial class Tween : RefCounted
         return this;
     }
 
-    public Tween Parallel()
-    {
-        _parallelEnabled = true;
-        return this;
-    }
-
     public Tween Chain()
     {
         _parallelEnabled = false;

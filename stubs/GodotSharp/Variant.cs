@@ -12,8 +12,7 @@ public readonly partial struct Variant : IEquatable<Variant>
 {
     public enum Type
     {
-        Nil = 0, Bool = 1, Int = 2, Float = 3, String = 4, Vector2 = 5, Vector2I = 6, Color = 20,
-        StringName = 21, NodePath = 22, Object = 24, Callable = 25, Dictionary = 27, Array = 28,
+        Nil = 0, Bool = 1, Int = 2, Float = 3, String = 4, Vector2 = 5, Color = 20, Object = 24, Dictionary = 27, Array = 28,
     }
 
     internal readonly object Obj;
@@ -40,12 +39,8 @@ public readonly partial struct Variant : IEquatable<Variant>
         double => Type.Float,
         string => Type.String,
         Vector2 => Type.Vector2,
-        Vector2I => Type.Vector2I,
         Color => Type.Color,
-        StringName => Type.StringName,
-        NodePath => Type.NodePath,
         GodotObject => Type.Object,
-        Callable => Type.Callable,
         IDictionary => Type.Dictionary,
         _ => Type.Array,
     };
@@ -112,20 +107,15 @@ public readonly partial struct Variant : IEquatable<Variant>
     public static implicit operator Variant(bool from) => new Variant(from);
     public static implicit operator Variant(int from) => new Variant(from);
     public static implicit operator Variant(long from) => new Variant(from);
-    public static implicit operator Variant(ulong from) => new Variant(from);
     public static implicit operator Variant(float from) => new Variant(from);
     public static implicit operator Variant(double from) => new Variant(from);
     public static implicit operator Variant(string from) => new Variant(from);
     public static implicit operator Variant(Vector2 from) => new Variant(from);
     public static implicit operator Variant(Color from) => new Variant(from);
-    public static implicit operator Variant(StringName from) => new Variant(from);
-    public static implicit operator Variant(NodePath from) => new Variant(from);
     public static implicit operator Variant(GodotObject from) => new Variant(from);
-    public static implicit operator Variant(Callable from) => new Variant(from);
     public static implicit operator Variant(Collections.Array from) => new Variant(from);
     public static implicit operator Variant(Collections.Dictionary from) => new Variant(from);
 
-    public static explicit operator bool(Variant from) => from.As<bool>();
     public static explicit operator int(Variant from) => from.As<int>();
     public static explicit operator long(Variant from) => from.As<long>();
     public static explicit operator float(Variant from) => from.As<float>();
