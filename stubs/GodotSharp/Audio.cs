@@ -87,16 +87,6 @@ public partial class AudioStreamPlayer2D : Node2D
     public float GetPlaybackPosition() => (float)_position;
     public AudioStreamPlayback GetStreamPlayback() => _playback;
 
-    internal override void SetEngineProperty(string name, Variant value)
-    {
-        if (name == "volume_db")
-            VolumeDb = (float)value;
-        else
-            base.SetEngineProperty(name, value);
-    }
-
-    internal override Variant GetEngineProperty(string name) => name == "volume_db" ? VolumeDb : base.GetEngineProperty(name);
-
     internal override void EngineProcess(double delta)
     {
         if (!Playing || Stream.Length <= 0)

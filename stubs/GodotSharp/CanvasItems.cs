@@ -19,42 +19,6 @@ public partial class CanvasItem : Node
         }
         return IsInsideTree();
     }
-
-    internal override void SetEngineProperty(string name, Variant value)
-    {
-        if (name == "modulate")
-            Modulate = (Color)value;
-        else if (!SetTransform(name, value))
-            base.SetEngineProperty(name, value);
-    }
-
-    internal override Variant GetEngineProperty(string name) => name == "modulate" ? Modulate : GetTransform(name) ?? base.GetEngineProperty(name);
-
-    internal virtual bool SetTransform(string name, Variant value) => false;
-    internal virtual Variant? GetTransform(string name) => null;
-}
-
-/// <summary>Position, scale and rotation, shared by Node2D and Control.</summary>
-internal static class Transform
-{
-    public static bool Set(string name, Variant value, Action<Vector2> position, Action<Vector2> scale, Action<float> rotation)
-    {
-        switch (name)
-        {
-            case "position": position((Vector2)value); return true;
-            case "scale": scale((Vector2)value); return true;
-            case "rotation": rotation((float)value); return true;
-            default: return false;
-        }
-    }
-
-    public static Variant? Get(string name, Vector2 position, Vector2 scale, float rotation) => name switch
-    {
-        "position" => position,
-        "scale" => scale,
-        "rotation" => rotation,
-        _ => null,
-    };
 }
 
 public partial class Node2D : CanvasItem
@@ -62,10 +26,6 @@ public partial class Node2D : CanvasItem
     public Vector2 Position { get; set; }
     public Vector2 Scale { get; set; } = Vector2.One;
     public float Rotation { get; set; }
-
-    internal override bool SetTransform(string name, Variant value)
-        => Transform.Set(name, value, v => Position = v, v => Scale = v, v => Rotation = v);
-    internal override Variant? GetTransform(string name) => Transform.Get(name, Position, Scale, Rotation);
 }
 
 public partial class Control : CanvasItem
@@ -73,10 +33,6 @@ public partial class Control : CanvasItem
     public Vector2 Position { get; set; }
     public Vector2 Scale { get; set; } = Vector2.One;
     public float Rotation { get; set; }
-
-    internal override bool SetTransform(string name, Variant value)
-        => Transform.Set(name, value, v => Position = v, v => Scale = v, v => Rotation = v);
-    internal override Variant? GetTransform(string name) => Transform.Get(name, Position, Scale, Rotation);
 }
 
 public partial class CanvasLayer : Node
@@ -133,16 +89,6 @@ public partial class MarginContainer : Container { }
 public partial class ScrollContainer : Container
 {
     public int ScrollVertical { get; set; }
-
-    internal override void SetEngineProperty(string name, Variant value)
-    {
-        if (name == "scroll_vertical")
-            ScrollVertical = (int)value;
-        else
-            base.SetEngineProperty(name, value);
-    }
-
-    internal override Variant GetEngineProperty(string name) => name == "scroll_vertical" ? ScrollVertical : base.GetEngineProperty(name);
 }
 
 public partial class Sprite2D : Node2D { }

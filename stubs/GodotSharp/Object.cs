@@ -93,13 +93,28 @@ public class GodotObject
         return GetEngineProperty(property);
     }
 
-    internal virtual void SetEngineProperty(string name, Variant value)
-        => GD.PrintErr($"{GetType().Name} has no property '{name}'");
-
-    internal virtual Variant GetEngineProperty(string name)
+    private void SetEngineProperty(string name, Variant value)
     {
-        GD.PrintErr($"{GetType().Name} has no property '{name}'");
-        return default;
+        var property = EngineProperty(name);
+        if (property == null)
+            GD.PrintErr($"{GetType().Name} has no property '{name}'");
+        else
+            property.SetValue(this, value.ConvertTo(property.PropertyType));
+    }
+
+    private Variant GetEngineProperty(string name)
+    {
+        var property = EngineProperty(name);
+        if (property == null)
+            GD.PrintErr($"{GetType().Name} has no property '{name}'");
+        return property == null ? default : Variant.FromObject(property.GetValue(this));
+    }
+
+    /// <summary>The engine class's property under its engine name, e.g. scroll_vertical for ScrollVertical.</summary>
+    private System.Reflection.PropertyInfo EngineProperty(string name)
+    {
+        var property = GetType().GetProperty(string.Concat(name.Split('_').Select(word => char.ToUpper(word[0]) + word[1..])));
+        return property?.DeclaringType.Assembly == typeof(GodotObject).Assembly ? property : null;
     }
 
     public Variant Call(StringName method, params Variant[] args)
