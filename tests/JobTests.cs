@@ -215,7 +215,9 @@ public class JobTests
         if (Game.Isolate(this)) return;
         Game.Start(NoBlocks);
         var music = Game.Node<AudioStreamPlayer2D>("MusicManager/MusicPlayer");
+        var wander = Game.Node<AudioStreamPlayer2D>("FlimAndFlam/WanderAudio");
         Game.Do("2.2", "wait 1.5");
+        Assert.Equal(-80f, wander.VolumeDb);
         Assert.Equal(0, Engine.TimeScale);
         Assert.True(Visible("PauseLayer/PauseMenu"));
         Assert.Equal(-20f, music.VolumeDb);
@@ -223,6 +225,7 @@ public class JobTests
         Assert.Equal(1, Engine.TimeScale);
         Assert.False(Visible("PauseLayer/PauseMenu"));
         Assert.Equal(0f, music.VolumeDb);
+        Assert.Equal(0f, wander.VolumeDb);
         Game.Do("0");
         Assert.Equal(1, Spinner.TotalSpins);
         Game.Do("wait 4", "2.2", "1.2");
@@ -267,7 +270,9 @@ public class JobTests
     {
         if (Game.Isolate(this)) return;
         Game.Start("PatternChance = 1.0\nTotalSpins = 9\n" + NoBlocks);
+        Spinner.PatternMultiplier = 3;
         Game.Do("wait 1.5", "0");
+        Assert.Equal("3.0", Game.Text("QuickStats/pattern"));
         Assert.Equal("11", Game.Text("SpinCost/SpinCostLabel"));
         Assert.Contains(Game.Node<Node>("SpinCost").GetChildren(), node => node is Label { Text: "+1" });
         Assert.Contains(Game.Node<Node>("Bits").GetChildren(), node => node is Label { Text: "-10" });
