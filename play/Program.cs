@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -62,6 +63,7 @@ public static class Program
     public static bool Run(SceneTree tree, string command, Func<bool> frame)
     {
         string[] words = command.Split(' ', 2);
+        string argument = words.Length > 1 ? words[1].Trim() : "";
         switch (words[0])
         {
             case "quit":
@@ -71,15 +73,15 @@ public static class Program
                     Console.WriteLine($"{node.Name}: {(node as Label)?.Text ?? ((Button)node).Text}");
                 return true;
             case "click":
-                var button = Walk(tree.Root).OfType<Button>().FirstOrDefault(b => b.Text == words[1] && b.IsVisibleInTree());
+                var button = Walk(tree.Root).OfType<Button>().FirstOrDefault(b => b.Text == argument && b.IsVisibleInTree());
                 button?.EmitSignal(BaseButton.SignalName.ButtonUp);
-                return button == null ? Say($"No visible button '{words[1]}'") : frame();
+                return button == null ? Say($"No visible button '{argument}'") : frame();
             case "wait":
-                return Frames(Seconds(words[1]), frame);
+                return Frames(Seconds(argument), frame);
             case "":
                 return true;
             default:
-                if (!double.TryParse(words[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double hold))
+                if (!double.TryParse(words[0], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
                     return Say("Commands: a number (hold the button that many seconds), wait N, click TEXT, look, quit");
                 Input.ActionPress(MainButton);
                 if (!Frames(Math.Max(1, Seconds(words[0])), frame))
@@ -144,7 +146,7 @@ public static class Program
     }
 
     private static int Seconds(string text)
-        => (int)Math.Round(double.Parse(text, System.Globalization.CultureInfo.InvariantCulture) / FrameTime);
+        => double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds) ? (int)Math.Round(seconds / FrameTime) : 0;
 
     private static bool Say(string text)
     {
