@@ -21,12 +21,7 @@ public partial class CanvasItem : Node
     }
 }
 
-public partial class Node2D : CanvasItem
-{
-    public Vector2 Position { get; set; }
-    public Vector2 Scale { get; set; } = Vector2.One;
-    public float Rotation { get; set; }
-}
+public partial class Node2D : CanvasItem { }
 
 public partial class Control : CanvasItem
 {
