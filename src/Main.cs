@@ -82,6 +82,7 @@ public partial class Main : Node
         button.Set(ButtonSquish.PropertyName._anim, AddAnimations(Add<AnimationPlayer>(button, "AnimationPlayer"), ("squish", 0.2f, false, null)));
         var winParticle = Add<WinParticle>(this, "WinParticle");
         winParticle.Emitting = false;
+        winParticle.OneShot = true;
 
         var flimAndFlam = Add<FlimAndFlam>(this, "FlimAndFlam");
         flimAndFlam.Set(FlimAndFlam.PropertyName._anim, AddAnimations(Add<AnimationPlayer>(flimAndFlam, "AnimationPlayer"),

@@ -47,7 +47,6 @@ public class JobTests
         Assert.Contains("Total category matches: 8", output);
         int earned = Mathf.RoundToInt(DataManager.Instance.GetValueBySymbol(symbols[0]) * 1.1f * 63 * 2f);
         Assert.Equal(90 + earned, Bits.CurrentBits);
-        Assert.True(Game.Node<GpuParticles2D>("WinParticle").Emitting);
     }
 
     [Fact]
@@ -97,7 +96,10 @@ public class JobTests
     public void TheHoldTimePicksTheActionAndThePanelNamesIt()
     {
         if (Game.Isolate(this)) return;
-        Game.Start();
+        Game.Start(NoBlocks);
+        Game.Do("0", "2");
+        Assert.True(Visible("PauseLayer/PauseMenu"));
+        Game.Do("0", "wait 5");
         Input.ActionPress("main_button");
         Game.Do("wait 1.2");
         Assert.Equal("Enter Shop", Game.Text("InputUI/Progress/CurrentAction"));
@@ -105,7 +107,7 @@ public class JobTests
         Input.ActionRelease("main_button");
         Game.Do("wait 0.1");
         Assert.True(Visible("ShopLayer/ShopUI"));
-        Assert.Equal(0, Spinner.TotalSpins);
+        Assert.Equal(1, Spinner.TotalSpins);
     }
 
     [Fact]
@@ -242,6 +244,7 @@ public class JobTests
         Game.Do("0", "wait 4");
         Assert.True(Visible("GameEndMenu/LoseLayer/LosePanel/Title"));
         Assert.Equal(0, Engine.TimeScale);
+        Assert.Contains("Title: You lost all your bits", Game.Output("0", "look"));
         Game.Do("2.2", "wait 0.1");
         Assert.NotSame(main, Game.Tree.CurrentScene);
         Assert.Equal(1, Engine.TimeScale);
@@ -318,11 +321,16 @@ public class JobTests
     public void TheMachineAnimatesAndThePowerupsTurnTheView()
     {
         if (Game.Isolate(this)) return;
-        Game.Start(NoBlocks);
+        Game.Start(Jackpots);
         Game.Do("0");
         Assert.Equal("squish", Game.Node<AnimationPlayer>("Hoofa/AnimationPlayer").GetCurrentAnimation());
         Assert.Equal("squish", Game.Node<AnimationPlayer>("Button/AnimationPlayer").GetCurrentAnimation());
         Assert.Equal("spin_start", Game.Node<AnimationPlayer>("SlotMachine/Animator").GetCurrentAnimation());
+        var particles = Game.Node<GpuParticles2D>("WinParticle");
+        Game.Do("wait 4.2");
+        Assert.True(particles.Emitting);
+        Game.Do("wait 1");
+        Assert.False(particles.Emitting);
 
         var camera = Game.Node<Camera2D>("Camera");
         Game.Do("click FlipCameraPower", "click NoColorPower", "click TrippingPower");

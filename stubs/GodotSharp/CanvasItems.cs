@@ -37,7 +37,10 @@ public partial class CanvasLayer : Node
 
 public partial class Label : Control
 {
-    public string Text { get; set; } = "";
+    private string _text = "";
+
+    /// <summary>As in Godot, null is kept as "".</summary>
+    public string Text { get => _text; set => _text = value ?? ""; }
     public HorizontalAlignment HorizontalAlignment { get; set; }
 }
 
@@ -57,7 +60,10 @@ public partial class BaseButton : Control
 
 public partial class Button : BaseButton
 {
-    public string Text { get; set; } = "";
+    private string _text = "";
+
+    /// <summary>As in Godot, null is kept as "".</summary>
+    public string Text { get => _text; set => _text = value ?? ""; }
 }
 
 public partial class Range : Control
@@ -104,7 +110,29 @@ public partial class Light2D : Node2D
 
 public partial class PointLight2D : Light2D { }
 
+/// <summary>Nothing is drawn; a one-shot burst stops emitting once its lifetime has passed.</summary>
 public partial class GpuParticles2D : Node2D
 {
-    public bool Emitting { get; set; } = true;
+    private bool _emitting = true;
+    private double _emitted;
+
+    public bool OneShot { get; set; }
+    public double Lifetime { get; set; } = 1;
+
+    public bool Emitting
+    {
+        get => _emitting;
+        set
+        {
+            if (value && !_emitting)
+                _emitted = 0;
+            _emitting = value;
+        }
+    }
+
+    internal override void EngineProcess(double delta)
+    {
+        if (OneShot && _emitting && (_emitted += delta) >= Lifetime)
+            _emitting = false;
+    }
 }

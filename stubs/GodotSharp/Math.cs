@@ -130,7 +130,8 @@ public static class Time
     /// <summary>The stand-in's clock: frames advance it.</summary>
     internal static double Seconds;
 
-    public static ulong GetTicksMsec() => (ulong)(Seconds * 1000);
+    /// <summary>Whole milliseconds of the frame clock: 120 frames of 1/60 s read as 2000.</summary>
+    public static ulong GetTicksMsec() => (ulong)Math.Round(Seconds * 1000);
 }
 
 public static class Engine

@@ -62,7 +62,7 @@ public partial class Node : GodotObject
     internal void PropagateEnterTree(SceneTree tree)
     {
         _tree = tree;
-        _EnterTree();
+        Guard(_EnterTree);
         foreach (var child in _children.ToArray())
             child.PropagateEnterTree(tree);
     }
@@ -74,14 +74,14 @@ public partial class Node : GodotObject
         if (_ready || _tree == null)
             return;
         _ready = true;
-        _Ready();
+        Guard(_Ready);
     }
 
     private void PropagateExitTree()
     {
         foreach (var child in Enumerable.Reverse(_children.ToArray()))
             child.PropagateExitTree();
-        _ExitTree();
+        Guard(_ExitTree);
         _tree = null;
     }
 
@@ -206,7 +206,7 @@ public partial class SceneTree : MainLoop
             if (!node.IsInsideTree())
                 continue;
             node.EngineProcess(ProcessDeltaTime);
-            node._Process(ProcessDeltaTime);
+            Guard(() => node._Process(ProcessDeltaTime));
         }
         foreach (var timer in _timers.ToArray())
         {
@@ -239,7 +239,7 @@ public partial class SceneTree : MainLoop
             var calls = _deferred.ToArray();
             _deferred.Clear();
             foreach (var call in calls)
-                call();
+                Guard(call);
         }
     }
 

@@ -152,13 +152,29 @@ public class GodotObject
 
     public Error EmitSignal(StringName signal, params Variant[] args)
     {
-        RaiseGodotClassSignalCallbacks(new godot_string_name(signal), new NativeVariantPtrArgs(args));
+        Guard(() => RaiseGodotClassSignalCallbacks(new godot_string_name(signal), new NativeVariantPtrArgs(args)));
         if (_connections.TryGetValue(signal, out var list))
         {
             foreach (var callable in list.ToArray())
-                callable.Call(args);
+                Guard(() => callable.Call(args));
         }
         return Error.Ok;
+    }
+
+    /// <summary>
+    /// Runs game code that the engine calls (a notification, a signal, a tween, a deferred call):
+    /// as in Godot, an exception is printed with its stack trace and the engine goes on.
+    /// </summary>
+    internal static void Guard(Action call)
+    {
+        try
+        {
+            call();
+        }
+        catch (Exception e)
+        {
+            Console.Error.WriteLine($"ERROR: {e}");
+        }
     }
 
     public SignalAwaiter ToSignal(GodotObject source, StringName signal) => new SignalAwaiter(source, signal, this);

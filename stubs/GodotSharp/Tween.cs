@@ -225,7 +225,7 @@ public partial class CallbackTweener : Tweener
     private readonly Callable _callback;
     internal CallbackTweener(Callable callback) { _callback = callback; }
 
-    protected override void Apply(double weight) => _callback.Call();
+    protected override void Apply(double weight) => Guard(() => _callback.Call());
 }
 
 public partial class MethodTweener : Tweener
@@ -241,7 +241,7 @@ public partial class MethodTweener : Tweener
         Duration = duration;
     }
 
-    protected override void Apply(double weight) => _method.Call(Interpolate(_from, _to, weight));
+    protected override void Apply(double weight) => Guard(() => _method.Call(Interpolate(_from, _to, weight)));
 }
 
 /// <summary>Counts down in time-scaled frames and emits timeout at zero.</summary>
