@@ -45,7 +45,7 @@ public partial class SlotMachine : Control
         for(int r = 0; r < rows; r++) {
             string line = "";
             for (int c = 0; c < slice.Length; c++) {
-                line += slice[c][r].ToString().PadRight(6);
+                line += slice[c][r].ToString().PadRight(8);
             }
             GD.Print(line);
         }
@@ -81,7 +81,7 @@ public partial class SlotMachine : Control
             return new Array<Array>();
 
         int cols = source.Length;
-        int rows = source[0].Count;
+        int rows = source.FirstOrDefault(column => column != null)?.Count ?? 0;
 
         Array<Array> result = new Array<Array>();
         for (int r = 0; r < rows; r++)

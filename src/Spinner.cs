@@ -49,6 +49,7 @@ public partial class Spinner : Node
 
     public void Spin(Array<SlotMachineScroll> scrolls)
     {
+        _updateData();
         _rollBlock(scrolls);
         var pattern = _rollPattern();
         if (pattern is null)
@@ -72,7 +73,7 @@ public partial class Spinner : Node
         _totalSpins++;
 
 
-        // Integer division raises the price by one every 10 pattern spins. Example: default 5 and
+        // Integer division raises the price by one every 10 spins. Example: default 5 and
         // 23 spins gives 5 + 2 = 7.
         DataManager.Instance.SpinnerDataInstance.SpinCost = DataManager.Instance.SpinnerDataInstance.SpinCostDefaults + _totalSpins / 10;
         // A negative cost turns the spin into a payout.

@@ -29,7 +29,7 @@ public class JobTests
         string output = Game.Output("wait 4");
         Assert.All(Scrolls, scroll => Assert.False(scroll.isSpinning));
         var grid = Machine.GetSavedSymbols2D();
-        Assert.Equal(grid.Select(row => string.Concat(row.Select(symbol => symbol.ToString().PadRight(6)))), output.Split('\n').Take(3));
+        Assert.Equal(grid.Select(row => string.Concat(row.Select(symbol => symbol.ToString().PadRight(8)))), output.Split('\n').Take(3));
         Assert.Contains("Total category matches: ", output);
         int earned = output.Contains("Earned: ") ? int.Parse(output.Split("Earned: ")[1].Split(',')[0]) : 0;
         Assert.Equal(90 + earned, Bits.CurrentBits);
@@ -55,10 +55,14 @@ public class JobTests
         if (Game.Isolate(this)) return;
         Game.Start("RollerBlockChance = 1.0\n");
         GD.Seed(3);
+        string output = Game.Output("0", "wait 5");
+        Assert.Equal(1, Scrolls.First().GetScrollLock()[0]);
+        Assert.Contains("Total category matches: ", output);
+        var stops = Scrolls.Select(scroll => scroll.ScrollVertical).ToList();
         Game.Do("0", "wait 1");
         var locked = Scrolls.Where(scroll => scroll.GetScrollLock()[scroll.GetIndex()] == 1).ToList();
         Assert.NotEmpty(locked);
-        Assert.All(locked, scroll => Assert.Equal(130, scroll.ScrollVertical));
+        Assert.All(locked, scroll => Assert.Equal(stops[scroll.GetIndex()], scroll.ScrollVertical));
         Assert.All(Scrolls, scroll => Assert.Equal(!locked.Contains(scroll), scroll.isSpinning));
         float[] Odds() => new[] { Spinner.PatternChance, Spinner.PatternWeight, Spinner.PatternMultiplier, Spinner.SymbolWeight, Spinner.ValueBoost, Spinner.RollerBlockChance };
         var before = Odds();
@@ -303,6 +307,10 @@ public class JobTests
         Game.Do("3.2", "wait 0.5");
         Assert.True(player.Playing);
         Assert.True(player.GetPlaybackPosition() > position);
+        var track = player.Stream;
+        while (player.Stream == track)
+            Game.Tree.RunFrame(Play.Program.FrameTime);
+        Assert.True(player.GetPlaybackPosition() < 0.1f);
     }
 
     [Fact]

@@ -103,7 +103,9 @@ public class RuleTests
     public void AGuaranteedSpinCountsTowardsTheCostWhichSpinsThatGiveMoneyTurnAround()
     {
         if (Game.Isolate(this)) return;
-        Game.Start("PatternChance = 1.0\nTotalSpins = 19\n");
+        Game.Start();
+        Data.PatternChance = 1;
+        Data.TotalSpins = 19;
         var scrolls = new Godot.Collections.Array<SlotMachineScroll>(Game.Tree.Root.GetNode("Main/SlotMachine/Scrolls").GetChildren().Cast<SlotMachineScroll>());
         Data.SpinsGiveMoney = true;
         global::Spinner.Instance.Spin(scrolls);

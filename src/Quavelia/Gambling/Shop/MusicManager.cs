@@ -70,6 +70,7 @@ public partial class MusicManager : Node
         // Wraps to the first track after the last one.
         _currentSong = ++_currentSong % _playlist.Count;
         _player.Stream = _playlist[_currentSong];
+        _playPosition = 0;
         StartPlayback();
     }
 
