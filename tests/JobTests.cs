@@ -213,6 +213,7 @@ public class JobTests
         Assert.True(Spinner.SpinsFree);
         Game.Do("0", "wait 3.5");
         Assert.False(Spinner.SpinsFree);
+        Assert.Equal(multiplier, Spinner.PatternMultiplier);
     }
 
     [Fact]
@@ -256,6 +257,8 @@ public class JobTests
         Assert.False(Visible("GameEndMenu/LoseLayer/LosePanel/Title"));
         Game.Do("0", "wait 1");
         Assert.Equal(90, Bits.CurrentBits);
+        Game.Do("click FreeSpinsPower");
+        Assert.True(Spinner.SpinsFree);
     }
 
     [Fact]

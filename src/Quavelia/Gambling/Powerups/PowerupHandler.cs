@@ -20,6 +20,11 @@ namespace Quavelia.Gambling.Powerups
 		private const int MIN_CHAOS_DURATION = 4;
 		public PowerupHandler()
 		{
+			_allEffects.Clear();
+			_buffEfffect.Clear();
+			_chaosBuffEffects.Clear();
+			_chaosDebuffEffects.Clear();
+
 			_buffEfffect.Add(new WinChanceIncreasePower());
 			_buffEfffect.Add(new FreeSpinChancePower());
 			_buffEfffect.Add(new MultiplyPrizePower());

@@ -121,7 +121,11 @@ public class MultiplyPrizePower : PowerupEffect
     public override void ApplyEffect()
     {
         // Multiplies by 2 per new copy, so 3 copies since the last apply give a factor of 8, kept
-        // between 0.1 and 100000.
+        // between 0.1 and 100000. With no new copy the multiplier is left as it is.
+        if (_countSinceApply == 0)
+        {
+            return;
+        }
         var multiplier = Mathf.Pow(MULTIPLIER, _countSinceApply);
         var clampedMulti = Mathf.Clamp(DataManager.Instance.SpinnerDataInstance.PatternMultiplier * multiplier, 0.1f, 100_000);
         DataManager.Instance.SpinnerDataInstance.PatternMultiplier = clampedMulti;
