@@ -95,7 +95,7 @@ public partial class FlimAndFlam : AnimatedSprite2D
 
 	/// <summary>
 	/// async void: the sprite stays caught and the slot machine flagged for duration seconds, then
-	/// the idle cycle restarts.
+	/// the idle cycle restarts unless playing was stopped meanwhile.
 	/// </summary>
 	public async void Caught(float duration = 3)
 	{
@@ -110,7 +110,9 @@ public partial class FlimAndFlam : AnimatedSprite2D
 		await ToSignal(GetTree().CreateTimer(duration), SceneTreeTimer.SignalName.Timeout);
 		_caught = false;
 		slotMachine.SetCaught(false);
-		StartIntervalTimer();
+		// A sprite stopped meanwhile restarts its cycle when AllowedToPlay lets it play again.
+		if (!_paused)
+			StartIntervalTimer();
 	}
 
 	void OnSmacked()

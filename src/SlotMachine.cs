@@ -165,7 +165,7 @@ public partial class SlotMachine : Control
             // does nothing.
             _nextSmackTime = CurrentTime + TimeCooldown;
             string prevAnim = _animate.GetCurrentAnimation();
-            var prevTiming = _animate.GetProcessDeltaTime();
+            var prevTiming = _animate.GetCurrentAnimationPosition();
             _animate.Play("smack");
             EmitSignal(SignalName.Smacked);
 

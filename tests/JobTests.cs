@@ -73,6 +73,7 @@ public class JobTests
         Assert.Equal("smack", Game.Node<AnimationPlayer>("Hoofa/AnimationPlayer").GetCurrentAnimation());
         Game.Do("wait 0.2", "0", "wait 0.5");
         Assert.Equal(1, Spinner.TotalSmacks);
+        Assert.True(Game.Node<AnimationPlayer>("SlotMachine/Animator").GetCurrentAnimationPosition() > 1.3);
         Spinner.NoSmacking = true;
         Game.Do("wait 1", "0", "wait 0.5");
         Assert.Equal(1, Spinner.TotalSmacks);

@@ -103,6 +103,7 @@ public partial class AnimationPlayer : AnimationMixer
     public bool IsPlaying() => _playing;
     public string GetCurrentAnimation() => _playing ? _current : "";
     public double GetCurrentAnimationLength() => _playing ? GetAnimation(_current).Length : 0;
+    public double GetCurrentAnimationPosition() => _position;
 
     /// <summary>Plays only between startTime and endTime; -1 leaves that end at the animation's.</summary>
     public void SetSection(double startTime = -1, double endTime = -1)

@@ -43,6 +43,11 @@ public partial class GameManager : Node
 		_errorMessage.Visible = false;
 	}
 
+	public override void _ExitTree()
+	{
+		MarePower.MareEvent -= MarePower_MareEvent;
+	}
+
 	private void MarePower_MareEvent()
 	{
 		if (_gameEnded) return;

@@ -132,9 +132,8 @@ public partial class ShopUI : Control
         {
             //Set initial values
             _ponies[i].Modulate = new Color(0, 0, 1, 0);
-            // Relative shift, so cards start 300 px above wherever they currently sit; the tween
-            // then returns them to StartPos.
-            _ponies[i].Position -= new Vector2(0, 300);
+            // Cards start 300 px above StartPos; the tween then returns them to it.
+            _ponies[i].Position = _ponies[i].StartPos - new Vector2(0, 300);
 
             var tween = CreateTween().SetParallel(true);
 
