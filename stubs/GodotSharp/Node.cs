@@ -159,8 +159,6 @@ public partial class Node : GodotObject
 
     public Tween CreateTween() => SceneTree.Current.AddTween(new Tween(this));
 
-    public double GetProcessDeltaTime() => SceneTree.Current.ProcessDeltaTime;
-
     public void QueueFree() => SceneTree.Current.QueueDelete(this);
 }
 
