@@ -74,11 +74,11 @@ public partial class DataManager : Node
         // Clears and refills the existing dictionary in place, so anyone already holding a
         // reference from GetSlotItems sees the reset. Each default entry is copied into a new
         // dictionary, so later edits to chance or value leave SlotItemsDefaults untouched.
-        Godot.Collections.Dictionary<Texture2D, Godot.Collections.Dictionary<string, Variant>> temp = SlotDataInstance.SlotItems;
-        temp.Clear();
+        Godot.Collections.Dictionary<Texture2D, Godot.Collections.Dictionary<string, Variant>> slotItems = SlotDataInstance.SlotItems;
+        slotItems.Clear();
         foreach (var kvp in SlotDataInstance.SlotItemsDefaults)
         {
-            temp[kvp.Key] = new Godot.Collections.Dictionary<string, Variant>(kvp.Value);
+            slotItems[kvp.Key] = new Godot.Collections.Dictionary<string, Variant>(kvp.Value);
         }
     }
 

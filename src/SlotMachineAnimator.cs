@@ -13,25 +13,25 @@ public partial class SlotMachineAnimator : AnimationPlayer
     /// </summary>
     public void ModifyKeys(float value)
     {
-        foreach (var i in GetAnimationList())
+        foreach (var animationName in GetAnimationList())
         {
-            if (i == "RESET")
+            if (animationName == "RESET")
                 continue;
-            var animation = GetAnimation(i);
+            var animation = GetAnimation(animationName);
             if (animation is null)
                 continue;
             int tracks = animation.GetTrackCount();
 
             for (int t = 0; t < tracks; t++)
             {
-                var item = animation.TrackGetPath(t);
+                var trackPath = animation.TrackGetPath(t);
                 // Only tracks whose path starts with a node name containing "Scroll" are touched.
-                if (item.GetName(0).Contains("Scroll"))
+                if (trackPath.GetName(0).Contains("Scroll"))
                 {
                     animation.TrackSetKeyValue(t, 0, 0);
                     // The smack animation moves the opposite way, overshooting a third of the
                     // height.
-                    if (i == "smack")
+                    if (animationName == "smack")
                     {
                         animation.TrackSetKeyValue(t, 1, -value / 3);
                         animation.TrackSetKeyValue(t, 2, -value);

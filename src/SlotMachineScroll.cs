@@ -83,8 +83,8 @@ public partial class SlotMachineScroll : ScrollContainer
 		{
 			Panel item = Slots[Slots.Count - 1];
 			_wheel.MoveChild(item, 0);
-			var item1 = item as Slot;
-			item1?.OnScrollLoop();
+			var slot = item as Slot;
+			slot?.OnScrollLoop();
 
 			Slots.RemoveAt(Slots.Count - 1);
 			Slots.Insert(0, item);
@@ -128,18 +128,18 @@ public partial class SlotMachineScroll : ScrollContainer
 			if (_patternRowIndexes[index] < _pattern.Count && _patternRowIndexes[index] < 3)
 			{
 				// Pattern is indexed by reel then row; a 1 places the requested symbol.
-				var drop_color = (int)_pattern[index][row] == 1 ? _key : "";
-				if (drop_color == "")
+				var dropSymbol = (int)_pattern[index][row] == 1 ? _key : "";
+				if (dropSymbol == "")
 				{
-					var item1 = item as Slot;
-					item1?.OnScrollLoop();
+					var slot = item as Slot;
+					slot?.OnScrollLoop();
 				}
 				else
 				{
-					var item1 = item as Slot;
-					item1?.GenerateDataBySymbol(drop_color);
-					var item2 = item1?.SlotLight as SlotLight;
-					item2?.DoShizo();
+					var slot = item as Slot;
+					slot?.GenerateDataBySymbol(dropSymbol);
+					var slotLight = slot?.SlotLight as SlotLight;
+					slotLight?.DoShizo();
 				}
 			}
 

@@ -62,11 +62,11 @@ public partial class Spinner : Node
         }
         foreach (var scroll in scrolls)
         {
-            foreach (var shapeWithIndex in pattern)
+            foreach (var symbolWithIndex in pattern)
             {
-                var pattern1 = shapeWithIndex.Key;
-                var index = shapeWithIndex.Value;
-                scroll.SpinGarant(pattern1, index);
+                var symbol = symbolWithIndex.Key;
+                var index = symbolWithIndex.Value;
+                scroll.SpinGarant(symbol, index);
             }
         }
 

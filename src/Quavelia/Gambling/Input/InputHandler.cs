@@ -14,7 +14,7 @@ public partial class InputHandler : Node
         public Action Callback;
     }
 
-    static List<HoldAction> _inputDict = new();
+    static List<HoldAction> _holdActions = new();
 
     public delegate void InputAction();
     public static event InputAction PressStartEvent;
@@ -28,11 +28,11 @@ public partial class InputHandler : Node
     {
         // Each hold time may hold only one action, so a release never matches two actions at the
         // same threshold.
-        if((_inputDict.Find(x => x.TimeToHold == holdDuration)) is not null)
+        if((_holdActions.Find(x => x.TimeToHold == holdDuration)) is not null)
         {
             throw new Exception("Overlapping actions found on the same input hold time!");
         }
-        _inputDict.Add(
+        _holdActions.Add(
             new()
             {
                 Name = name, 
@@ -42,17 +42,17 @@ public partial class InputHandler : Node
 
         // Keeps the list sorted by hold time; GetSelectedAction and GetNextAction rely on this
         // order.
-        _inputDict = _inputDict.OrderBy(x => x.TimeToHold).ToList();
+        _holdActions = _holdActions.OrderBy(x => x.TimeToHold).ToList();
     }
 
     public static void UnsubscribeInput(float holdDuration)
     {
-        var found = _inputDict.Find(x=>x.TimeToHold==holdDuration);
+        var found = _holdActions.Find(x=>x.TimeToHold==holdDuration);
         if(found is null)
         {
             return;
         }
-        _inputDict.Remove(found);
+        _holdActions.Remove(found);
     }
 
     public override void _Process(double delta)
@@ -85,14 +85,14 @@ public partial class InputHandler : Node
         HoldAction selectedAction = null;
         // Walks thresholds in rising order and keeps the last one reached, e.g. with 0, 1 and 2
         // seconds a 1.5s hold picks 1s.
-        for (int i = 0; i < _inputDict.Count; i++)
+        for (int i = 0; i < _holdActions.Count; i++)
         {
-            if(heldTime < _inputDict[i].TimeToHold)
+            if(heldTime < _holdActions[i].TimeToHold)
             {
                 break;
             }
 
-            selectedAction = _inputDict[i];
+            selectedAction = _holdActions[i];
         }
 
         // Null when the hold is shorter than every threshold.
@@ -102,15 +102,15 @@ public partial class InputHandler : Node
     public static HoldAction GetNextAction(HoldAction action)
     {
         // An action not in the list gives -1, so the first action is returned.
-        int index = _inputDict.IndexOf(action);
+        int index = _holdActions.IndexOf(action);
         index += 1;
 
-        if(index >= _inputDict.Count)
+        if(index >= _holdActions.Count)
         {
             return null;
         }
 
-        return _inputDict[index];
+        return _holdActions[index];
     }
 
 

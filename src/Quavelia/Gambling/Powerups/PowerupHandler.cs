@@ -12,7 +12,7 @@ namespace Quavelia.Gambling.Powerups
 		/// Kept static, so these lists and counts are shared by every PowerupHandler instance.
 		/// </summary>
 		static List<PowerupEffect> _allEffects = new List<PowerupEffect>();
-		static List<PowerupEffect> _buffEfffect = new List<PowerupEffect>();
+		static List<PowerupEffect> _buffEffects = new List<PowerupEffect>();
 		static List<PowerupEffect> _chaosBuffEffects = new List<PowerupEffect>();
 		static List<PowerupEffect> _chaosDebuffEffects = new List<PowerupEffect>();
 		static List<Powerup> _tempPowerups = new List<Powerup>();
@@ -21,19 +21,19 @@ namespace Quavelia.Gambling.Powerups
 		public PowerupHandler()
 		{
 			_allEffects.Clear();
-			_buffEfffect.Clear();
+			_buffEffects.Clear();
 			_chaosBuffEffects.Clear();
 			_chaosDebuffEffects.Clear();
 
-			_buffEfffect.Add(new WinChanceIncreasePower());
-			_buffEfffect.Add(new FreeSpinChancePower());
-			_buffEfffect.Add(new MultiplyPrizePower());
-			_buffEfffect.Add(new RareSymbolChancePower());
-			_buffEfffect.Add(new PatternChancePower());
-			_buffEfffect.Add(new HarderSmacksPower());
-			_buffEfffect.Add(new DecreaseShopCostPower());
-			_buffEfffect.Add(new SpottingCostDecreasePower());
-			_buffEfffect.Add(new MarePower());
+			_buffEffects.Add(new WinChanceIncreasePower());
+			_buffEffects.Add(new FreeSpinChancePower());
+			_buffEffects.Add(new MultiplyPrizePower());
+			_buffEffects.Add(new RareSymbolChancePower());
+			_buffEffects.Add(new PatternChancePower());
+			_buffEffects.Add(new HarderSmacksPower());
+			_buffEffects.Add(new DecreaseShopCostPower());
+			_buffEffects.Add(new SpottingCostDecreasePower());
+			_buffEffects.Add(new MarePower());
 
 			_chaosBuffEffects.Add(new FreeSpinsPower());
 			_chaosBuffEffects.Add(new RandomMultiPower());
@@ -48,7 +48,7 @@ namespace Quavelia.Gambling.Powerups
 			_chaosDebuffEffects.Add(new TrippingPower());
 			_chaosDebuffEffects.Add(new NoColorPower());
 
-			_allEffects.AddRange(_buffEfffect);
+			_allEffects.AddRange(_buffEffects);
 			_allEffects.AddRange(_chaosBuffEffects);
 			_allEffects.AddRange(_chaosDebuffEffects);
 		}
@@ -104,7 +104,7 @@ namespace Quavelia.Gambling.Powerups
 
 		public Powerup GeneratePowerup(bool chaos)
 		{
-			PowerupEffect buff = chaos ? _chaosBuffEffects.RandomEntry() : _buffEfffect.RandomEntry();
+			PowerupEffect buff = chaos ? _chaosBuffEffects.RandomEntry() : _buffEffects.RandomEntry();
 			PowerupEffect debuff = chaos ? _chaosDebuffEffects.RandomEntry() : null;
 
 			// Chaos pairs last 4 to 9 rounds because the upper bound of Next is exclusive; lasting

@@ -241,9 +241,9 @@ public class DecreaseShopCostPower : PowerupEffect
     /// </summary>
     public override void ApplyEffect()
     {
-        var defult = DataManager.Instance.ShopDataInstance.ShopCostMultiplierDefault;
+        var defaultMultiplier = DataManager.Instance.ShopDataInstance.ShopCostMultiplierDefault;
         var minCost = DataManager.Instance.ShopDataInstance.ShopCostMultiplierMin;
-        DataManager.Instance.ShopDataInstance.ShopCostMultiplier = Math.Clamp(defult - ((float)COST_REDUCTION / 100) * _powerupCount, minCost, defult);
+        DataManager.Instance.ShopDataInstance.ShopCostMultiplier = Math.Clamp(defaultMultiplier - ((float)COST_REDUCTION / 100) * _powerupCount, minCost, defaultMultiplier);
     }
 }
 
@@ -315,9 +315,9 @@ public class RandomMultiPower : PowerupEffect
         // marks nothing saved.
         if (_prevMulti == 0 && hasPower)
         {
-            var min = Random.Shared.Next(MIN_MULTI, MAX_MULTI);
+            var multiplier = Random.Shared.Next(MIN_MULTI, MAX_MULTI);
             _prevMulti = DataManager.Instance.SpinnerDataInstance.PatternMultiplier;
-            DataManager.Instance.SpinnerDataInstance.PatternMultiplier = min;
+            DataManager.Instance.SpinnerDataInstance.PatternMultiplier = multiplier;
         }
         else if(_prevMulti != 0 && !hasPower)
         {
