@@ -54,8 +54,7 @@ public partial class PatternMatch : Node
         GD.Print($"Total {key} matches: {totalMatches}");
         GD.Print($"Total symbols from matched patterns: {totalMatchedSymbols}");
         GD.Print("-------------------------");
-        var info = (totalMatches, totalMatchedSymbols, foundSymbol);
-        return info;
+        return (totalMatches, totalMatchedSymbols, foundSymbol);
     }
 
     /// <summary>
@@ -94,18 +93,15 @@ public partial class PatternMatch : Node
     /// Cells marked 1 must all hold one symbol, compared by string form; 0 cells are ignored, and a
     /// pattern with no 1s matches with a null symbol.
     /// </summary>
-    public static bool CheckConsistency(Array rawPattern, Array rawMatrix, out string patternSymbol)
+    public static bool CheckConsistency(Array pattern, Array matrix, out string patternSymbol)
     {
         patternSymbol = null;
-        Array pattern = rawPattern;
-        Array matrix = rawMatrix;
 
         // Ensure same size
         if (pattern.Count != matrix.Count)
             return false;
 
         string expectedSymbol = null;
-        string foundsymbol = null;
 
         // Compare elementwise
         for (int i = 0; i < pattern.Count; i++)
@@ -119,7 +115,6 @@ public partial class PatternMatch : Node
             {
                 if (expectedSymbol == null)
                 {
-                    foundsymbol = matrix[i].ToString();
                     expectedSymbol = matrixValue; // set expected symbol
                 }
                 else if (expectedSymbol != matrixValue)
@@ -128,7 +123,7 @@ public partial class PatternMatch : Node
                 }
             }
         }
-        patternSymbol = foundsymbol;
+        patternSymbol = expectedSymbol;
         return true; // pattern matches matrix
     }
 

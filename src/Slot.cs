@@ -36,7 +36,6 @@ public partial class Slot : Panel
 	/// </summary>
 	private void GenerateData()
 	{
-		_slotItems = new Godot.Collections.Dictionary<Texture2D, Godot.Collections.Dictionary<string, Variant>>();
 		_slotItems = DataManager.Instance.GetSlotItems();
 		var textures = new List<Texture2D>();
 		var chances = new List<float>();

@@ -47,7 +47,7 @@ public partial class SlotMachineScroll : ScrollContainer
 	{
 		// Indexed by this node's position among its siblings, so at most five reels fit the lock
 		// array.
-		if (_lockedScrolls[(int)GetIndex()] == 1)
+		if (_lockedScrolls[GetIndex()] == 1)
 		{
 			isSpinning = false;
 			return;
@@ -187,15 +187,15 @@ public partial class SlotMachineScroll : ScrollContainer
 
 		foreach (var item in _slotsCategories)
 		{
-			((Array<Variant>)ctx["category"]).Add((Variant)item);
+			ctx["category"].Add(item);
 		}
 		foreach (var item in _slotsSymbols)
 		{
-			((Array<Variant>)ctx["symbol"]).Add((Variant)item);
+			ctx["symbol"].Add(item);
 		}
 		foreach (var item in _slotsChances)
 		{
-			((Array<Variant>)ctx["chance"]).Add((Variant)item);
+			ctx["chance"].Add(item);
 		}
 
 		EmitSignal(SignalName.SpinWasted, (Variant)ctx);

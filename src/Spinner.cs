@@ -90,11 +90,8 @@ public partial class Spinner : Node
         Dictionary<string, int> output = new();
 
 
-        int pattern = 0;
-        string symbol = "";
-
-        pattern = GetPatternIndex();
-        symbol = GetSymbol();
+        int pattern = GetPatternIndex();
+        string symbol = GetSymbol();
 
         output[symbol] = pattern;
 

@@ -116,7 +116,7 @@ public partial class GameManager : Node
 			// Win and loss share this flag, so only one end signal is ever emitted.
 			_gameEnded = true;
 			UnfocusGame();
-			base.EmitSignal(SignalName.LoseGame);
+			EmitSignal(SignalName.LoseGame);
 		}
 	}
 

@@ -31,13 +31,13 @@ public partial class SlotMachineAudio : AudioStreamPlayer2D
     {
         // A single polyphonic stream lets up to 32 overlapping effects share this one player; a
         // 33rd sound steals a voice.
-        base.Stream = new AudioStreamPolyphonic
+        Stream = new AudioStreamPolyphonic
         {
             Polyphony = 32,
         };
         // Play must run before GetStreamPlayback, which has no playback to return until the stream
         // is playing.
-        base.Play();
+        Play();
 
         _streamPlayback = GetStreamPlayback() as AudioStreamPlaybackPolyphonic;
     }

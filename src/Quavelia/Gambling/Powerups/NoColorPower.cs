@@ -17,7 +17,6 @@ namespace Quavelia.Gambling.Powerups{
             {
                 _noColor = shouldBeActive;
 
-                var screenSize = DisplayServer.ScreenGetSize();
                 // Assumes the camera has a descendant named NoColorRender that is a Control,
                 // otherwise node is null.
                 var node = DataManager.Instance.GetViewport().GetCamera2D().FindChild("NoColorRender", recursive:true) as Control;

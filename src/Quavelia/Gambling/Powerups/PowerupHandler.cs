@@ -109,7 +109,7 @@ namespace Quavelia.Gambling.Powerups
 
 			// Chaos pairs last 4 to 9 rounds because the upper bound of Next is exclusive; lasting
 			// buffs get 0.
-			int duration = chaos ? Random.Shared.Next(4, MAX_CHAOS_DURATION) : 0;
+			int duration = chaos ? Random.Shared.Next(MIN_CHAOS_DURATION, MAX_CHAOS_DURATION) : 0;
 
 			string name = "Powerup Name";
 			// The base price is drawn from MinCost up to MaxCost - 1 and then scaled; a draw of 14

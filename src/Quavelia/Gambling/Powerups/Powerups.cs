@@ -148,7 +148,7 @@ public class RareSymbolChancePower : PowerupEffect
     public override void ApplyEffect()
     {
         var change = CHANCE_INCREASE * _countSinceApply;
-        var percentage = (float)change / 100;
+        var percentage = change / 100;
         var clampedPercent = Mathf.Clamp(DataManager.Instance.SpinnerDataInstance.SymbolWeight + percentage, 0, 1);
         DataManager.Instance.SpinnerDataInstance.SymbolWeight = clampedPercent;
         _countSinceApply = 0;
@@ -170,7 +170,7 @@ public class SpottingCostDecreasePower : PowerupEffect
     public override void ApplyEffect()
     {
         var change = COST_DECREASE * _countSinceApply;
-        var percentage = (float)change / 100;
+        var percentage = change / 100;
         // Subtracts 3 points per new copy: 2 copies lower CaughtCostPercent by 0.06, floored at 0.
         var clampedPercent = Mathf.Clamp(DataManager.Instance.FlimFlamDataInstance.CaughtCostPercent - percentage, 0, 1);
         DataManager.Instance.FlimFlamDataInstance.CaughtCostPercent = clampedPercent;
@@ -193,7 +193,7 @@ public class PatternChancePower : PowerupEffect
     public override void ApplyEffect()
     {
         var change = CHANCE_INCREASE * _countSinceApply;
-        var percentage = (float)change / 100;
+        var percentage = change / 100;
         var clampedPercent = Mathf.Clamp(DataManager.Instance.SpinnerDataInstance.PatternWeight + percentage, 0, 1);
         DataManager.Instance.SpinnerDataInstance.PatternWeight = clampedPercent;
         _countSinceApply = 0;
@@ -215,7 +215,7 @@ public class HarderSmacksPower : PowerupEffect
     public override void ApplyEffect()
     {
         var change = SMACK_INCREASE * _countSinceApply;
-        var percentage = (float)change / 100;
+        var percentage = change / 100;
         // Each new copy adds 0.3 to ValueBoost, capped at 1000.
         var clampedPercent = Mathf.Clamp(DataManager.Instance.SpinnerDataInstance.ValueBoost + percentage, 0, 1000);
         DataManager.Instance.SpinnerDataInstance.ValueBoost = clampedPercent;

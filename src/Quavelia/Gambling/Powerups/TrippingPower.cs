@@ -18,14 +18,13 @@ namespace Quavelia.Gambling.Powerups{
             {
                 _tripActive = shouldBeActive;
 
-                var screenSize = DisplayServer.ScreenGetSize();
                 var node = DataManager.Instance.GetViewport().GetCamera2D().FindChild("WarpedRender", recursive:true) as Control;
                 node.Visible = _tripActive;
 
                 if(_tripActive)
                 {
-                    AudioServer.AddBusEffect(0, (new AudioEffectReverb()));
-                    AudioServer.AddBusEffect(0, (new AudioEffectDelay()));
+                    AudioServer.AddBusEffect(0, new AudioEffectReverb());
+                    AudioServer.AddBusEffect(0, new AudioEffectDelay());
                 } else{
                     // Removes index 1 before index 0, which undoes the reverb and delay added
                     // above, assuming bus 0 had no effects before.
